@@ -434,7 +434,7 @@ namespace Pelderia.Shared.Panel
     internal static class PanelHost
     {
         public const int Version = 5;
-        public const string GuidPrefix = "examplemaker.Pelderia";
+        public const string GuidPrefix = "quabevan.";
 
         // The panel assembly of every plugin is found by where this type was loaded from; its version is
         // compared by its Version field, not by the assembly's version.

@@ -210,7 +210,7 @@ namespace Pelderia.Shared.Panel
                 }
 
                 // Only our own mods, by their GUID prefix.
-                if ((info.Metadata.GUID ?? "").StartsWith("quabevan.Pelderia", StringComparison.OrdinalIgnoreCase))
+                if ((info.Metadata.GUID ?? "").StartsWith(PanelHost.GuidPrefix, StringComparison.OrdinalIgnoreCase))
                 {
                     mods.Add(info);
                 }
