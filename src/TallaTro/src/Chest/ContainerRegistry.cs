@@ -71,7 +71,12 @@ namespace TallaTro.Chest
                 if (distSqr > radiusSqr) continue;
 
                 // A chest somebody is at right now is not a destination.
-                if (InUse.Anywhere(c)) continue;
+                if (InUse.Anywhere(c))
+                {
+                    if (ModConfig.DetailedLog.Value)
+                        TallaTroPlugin.Log.LogInfo("  skipping " + c.m_name + " - in use by " + InUse.Holder(c));
+                    continue;
+                }
 
                 into.Add(c);
             }
