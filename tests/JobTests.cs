@@ -83,6 +83,7 @@ namespace TallaTro.Tests
             World.Give(hub, "Stone", 50);
             World.Give(hub, "Stone", 10);
             World.Give(hub, "Resin", 7);
+            Assert.False(Press(wood, "Sort"));
 
             Assert.True(Press(hub, "Sort"));
 
@@ -168,6 +169,10 @@ namespace TallaTro.Tests
             Engine.Frame(5.5f);
             Assert.Equal("Wood x5", World.Contents(hub));
             Assert.Equal(1, wood.m_nview.GetZDO().GetInt(StateKey));
+            InventoryGui.instance.Show(hub);
+            Engine.Frame(5.5f);
+            Assert.Equal("Wood x5", World.Contents(hub));
+            InventoryGui.instance.Hide();
             Engine.Frame(5.5f);
             Assert.Equal("nothing", World.Contents(hub));
             Assert.Equal("Wood x15", World.Contents(wood));
@@ -345,6 +350,12 @@ namespace TallaTro.Tests
             Engine.Frame();
             Assert.False(ModConfig.Enabled.Value);
             Assert.Contains("Enabled = false", File.ReadAllText(ConfigPath));
+            Gui.Click("Default", "Enabled");
+            Engine.Frame();
+            Gui.Click("Show log file");
+            Engine.Frame();
+            Assert.True(ModConfig.Enabled.Value);
+            Assert.Contains("Showed the log file: " + Path.Combine(Root, "LogOutput.log"), Log);
 
             Gui.Type("Radius", "abc");
             Engine.Frame();

@@ -54,7 +54,6 @@ namespace BepInEx.Configuration
     public abstract class ConfigEntryBase
     {
         public ConfigFile ConfigFile { get; internal set; }
-        public ConfigDefinition Definition { get; internal set; }
         public ConfigDescription Description { get; internal set; }
         public abstract Type SettingType { get; }
         public object DefaultValue { get; internal set; }
@@ -119,7 +118,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
         {
             if (_entries.TryGetValue(configDefinition, out ConfigEntryBase known)) return (ConfigEntry<T>)known;
-            var entry = new ConfigEntry<T> { ConfigFile = this, Definition = configDefinition, Description = configDescription, DefaultValue = defaultValue };
+            var entry = new ConfigEntry<T> { ConfigFile = this, Description = configDescription, DefaultValue = defaultValue };
             entry.Init(defaultValue);
             if (_orphans.TryGetValue(configDefinition, out string raw))
             {

@@ -36,7 +36,6 @@ namespace BepInEx
     {
         public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; internal set; }
     }
 
     public static class Paths
@@ -84,7 +83,7 @@ namespace BepInEx.Bootstrap
             {
                 BepInPlugin metadata = type.GetCustomAttribute<BepInPlugin>();
                 if (metadata == null || !typeof(BaseUnityPlugin).IsAssignableFrom(type)) continue;
-                var info = new PluginInfo { Metadata = metadata, Location = pluginPath };
+                var info = new PluginInfo { Metadata = metadata };
                 PluginInfos[metadata.GUID] = info;
                 info.Instance = (BaseUnityPlugin)manager.AddComponent(type);
             }

@@ -2,7 +2,6 @@
 // MonoBehaviour): game objects with components and a plain translation hierarchy. Destroyed
 // objects compare equal to null, as in Unity. No renderer, no physics.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using StandIn;
@@ -69,8 +68,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new List<Component>();
         internal bool m_active = true;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] components)
         {
@@ -142,24 +139,19 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> m_children = new List<Transform>();
         private Transform m_parent;
 
         public Vector3 localPosition { get; set; }
-        public Quaternion rotation { get; set; } = Quaternion.identity;
-
-        public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
+        public Transform parent { get { return m_parent; } }
 
         public Vector3 position
         {
             get { return m_parent == null ? localPosition : m_parent.position + localPosition; }
             set { localPosition = m_parent == null ? value : value - m_parent.position; }
         }
-
-        public int childCount { get { return m_children.Count; } }
-        public Transform GetChild(int index) { return m_children[index]; }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -180,7 +172,6 @@ namespace UnityEngine
         }
 
         public Transform Find(string childName) { return m_children.FirstOrDefault(c => c.name == childName); }
-        public IEnumerator GetEnumerator() { return m_children.ToList().GetEnumerator(); }
     }
 
     public sealed class RectTransform : Transform

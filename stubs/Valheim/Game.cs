@@ -10,13 +10,12 @@ using UnityEngine.UI;
 public class Game : MonoBehaviour
 {
     public static Game instance;
-    private bool m_shuttingDown;
 
     private void Awake() { instance = this; }
     private void OnDestroy() { if (instance == this) instance = null; }
 
-    public bool IsShuttingDown() { return m_shuttingDown; }
-    public void Logout() { m_shuttingDown = true; }
+    /// <summary>This host never quits while a world is up.</summary>
+    public bool IsShuttingDown() { return false; }
 }
 
 public class MessageHud

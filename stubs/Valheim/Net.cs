@@ -28,7 +28,6 @@ public class ZDO
 
     public int GetInt(string name, int defaultValue = 0) { return m_values.TryGetValue(name, out object v) ? (int)v : defaultValue; }
     public bool GetBool(string name, bool defaultValue = false) { return m_values.TryGetValue(name, out object v) ? (bool)v : defaultValue; }
-    public string GetString(string name, string defaultValue = "") { return m_values.TryGetValue(name, out object v) ? (string)v : defaultValue; }
     public void Set(string name, int value) { m_values[name] = value; }
     public void Set(string name, bool value) { m_values[name] = value; }
     public void Set(string name, string value) { m_values[name] = value; }
