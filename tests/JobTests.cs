@@ -312,6 +312,10 @@ namespace TallaTro.Tests
             World.Give(hub, "Wood", 2);
             World.Click("Sort");
             Assert.Equal("2 sortiert", LastMessage);
+            ModConfig.Language.Value = ModLanguage.English;
+            World.Give(hub, "Wood", 1);
+            World.Click("Sort");
+            Assert.Equal("Sorted 1", LastMessage);
 
             Boot("[1 - General]\nLanguage = Deutsch\n");
             hub = Hub(Vector3.zero);

@@ -181,7 +181,7 @@ namespace StandIn
 
         private static void Fill(Component from, Component to, Dictionary<Object, Object> map)
         {
-            for (Type t = from.GetType(); t != typeof(Component) && t != typeof(Transform); t = t.BaseType)
+            for (Type t = from.GetType(); t != typeof(Component) && t != typeof(Transform) && t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!f.IsInitOnly || f.FieldType.IsValueType) f.SetValue(to, Copy(f.GetValue(from), map));
         }
