@@ -266,9 +266,9 @@ namespace TallaTro.Tests
             Assert.Equal("Wood x11", World.Contents(free));
             foreach (Container chest in new[] { here, said, standing })
                 Assert.Equal("Wood x1", World.Contents(chest));
-            Assert.Contains("in use by us", Log);
-            Assert.Contains("in use by Sigrun (says so)", Log);
-            Assert.Contains("in use by Bjorn (standing by it)", Log);
+            Assert.Contains("skipping Reinforced chest - in use by us", Log);
+            Assert.Contains("skipping Reinforced chest - in use by Sigrun (says so)", Log);
+            Assert.Contains("skipping Reinforced chest - in use by Bjorn (standing by it)", Log);
         }
 
         [Fact]

@@ -283,7 +283,7 @@ namespace TallaTro.Sorting
 
         /// <summary>Localized name for log lines; falls back to the raw token if
         /// Localization isn't up yet.</summary>
-        private static string Readable(string token)
+        internal static string Readable(string token)
         {
             if (string.IsNullOrEmpty(token)) return "?";
             return (Localization.instance != null) ? Localization.instance.Localize(token) : token;

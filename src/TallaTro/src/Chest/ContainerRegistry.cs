@@ -74,7 +74,7 @@ namespace TallaTro.Chest
                 if (InUse.Anywhere(c))
                 {
                     if (ModConfig.DetailedLog.Value)
-                        TallaTroPlugin.Log.LogInfo("  skipping " + c.m_name + " - in use by " + InUse.Holder(c));
+                        TallaTroPlugin.Log.LogInfo("  skipping " + Sorting.Distributor.Readable(c.m_name) + " - in use by " + InUse.Holder(c));
                     continue;
                 }
 
