@@ -60,12 +60,6 @@ namespace BepInEx.Configuration
         public abstract object BoxedValue { get; set; }
 
         public string GetSerializedValue() { return TomlTypeConverter.ConvertToString(BoxedValue, SettingType); }
-
-        public void SetSerializedValue(string value)
-        {
-            try { BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType); }
-            catch (Exception) { /* a value the type cannot take: the entry keeps what it had */ }
-        }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase

@@ -28,7 +28,6 @@ namespace StandIn
         /// GUI pass, then what was destroyed goes.</summary>
         public static void Frame(float seconds = 0.02f)
         {
-            Time.deltaTime = seconds;
             Time.time += seconds;
             Time.unscaledTime += seconds;
             Time.frameCount++;
