@@ -78,7 +78,7 @@ namespace BepInEx.Configuration
                 if (Equals(_value, value)) return;
                 _value = value;
                 SettingChanged?.Invoke(this, EventArgs.Empty);
-                if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
+                ConfigFile.Save();
             }
         }
 
@@ -93,16 +93,14 @@ namespace BepInEx.Configuration
         private readonly Dictionary<ConfigDefinition, string> _orphans = new Dictionary<ConfigDefinition, string>();
         private readonly BepInPlugin _owner;
 
-        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata = null)
+        public ConfigFile(string configPath, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = configPath;
             _owner = ownerMetadata;
             if (File.Exists(configPath)) Read();
-            if (saveOnInit) Save();
         }
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
@@ -121,14 +119,14 @@ namespace BepInEx.Configuration
                 catch (Exception) { /* unreadable: the default stands */ }
             }
             _entries[configDefinition] = entry;
-            if (SaveOnConfigSet) Save();
+            Save();
             return entry;
         }
 
         public bool Remove(ConfigDefinition key)
         {
             bool removed = _entries.Remove(key) | _orphans.Remove(key);
-            if (removed && SaveOnConfigSet) Save();
+            if (removed) Save();
             return removed;
         }
 

@@ -51,7 +51,7 @@ namespace BepInEx
             BepInPlugin metadata = GetType().GetCustomAttribute<BepInPlugin>();
             Info = Bootstrap.Chainloader.PluginInfos[metadata.GUID];
             Logger = BepInEx.Logging.Logger.CreateLogSource(metadata.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), metadata);
         }
 
         public PluginInfo Info { get; }
