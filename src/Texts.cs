@@ -231,6 +231,7 @@ namespace TallaTro
                         if (i >= json.Length) break;
                         if (json[i] == ']') { i++; break; }
                         if (json[i] == ',') { i++; continue; }
+                        if (json[i] != '"') { SkipValue(json, ref i); continue; }
                         string line = ReadString(json, ref i);
                         if (line == null) break;
                         collected.Add(line);
@@ -246,7 +247,7 @@ namespace TallaTro
                 {
                     // Not text at all (a number, a nested object) - skip to
                     // the next key rather than failing the whole file.
-                    while (i < json.Length && json[i] != ',' && json[i] != '}') i++;
+                    SkipValue(json, ref i);
                     continue;
                 }
 
@@ -258,6 +259,20 @@ namespace TallaTro
         private static void SkipSpace(string s, ref int i)
         {
             while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
+        }
+
+        // Skips one value, nested objects and arrays whole, and leaves the
+        // index on the comma or bracket that ends it.
+        private static void SkipValue(string s, ref int i)
+        {
+            int depth = 0;
+            while (i < s.Length && (depth > 0 || (s[i] != ',' && s[i] != '}' && s[i] != ']')))
+            {
+                if (s[i] == '"') { ReadString(s, ref i); continue; }
+                if (s[i] == '{' || s[i] == '[') depth++;
+                else if (s[i] == '}' || s[i] == ']') depth--;
+                i++;
+            }
         }
 
         // Reads a JSON string and leaves the index after the closing quote.
