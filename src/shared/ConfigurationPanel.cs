@@ -276,7 +276,7 @@ namespace Pelderia.Shared.Panel
             {
                 float number;
                 if (!PanelNumbers.TryParseFloat(text, out number)) { return false; }
-                value = type == typeof(float) ? (object)number : (double)number;
+                value = type == typeof(float) ? (object)number : double.Parse(text.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
                 return true;
             }
             if (type.IsEnum)
