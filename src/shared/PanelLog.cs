@@ -27,7 +27,7 @@ namespace Pelderia.Shared.Panel
             {
                 if (Application.platform == RuntimePlatform.WindowsPlayer && File.Exists(file))
                 {
-                    System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + file + "\"");
+                    using (System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + file + "\"")) { }
                 }
                 else
                 {
