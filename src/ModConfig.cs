@@ -105,7 +105,7 @@ namespace TallaTro
                 + "Plaetze, die die Truhe nie mit Heimatlosem belegt, damit immer Raum bleibt, den Rucksack auszukippen. "
                 + "Eine volle Sammeltruhe kann gar nichts mehr aufnehmen -- auch kein Holz, fuer das nebenan eine leere Holzkiste steht.");
 
-            bool? LEGACY_Verbose = TakeOldSwitch(cfg, "5 - Debug", "Verbose");
+            bool? oldVerbose = TakeOldSwitch(cfg, "5 - Debug", "Verbose");
             DetailedLog = cfg.Bind(
                 "5 - Log", "DetailedLog", false,
                 "Writes everything the chest does into the log file: what it picked up, what it left lying and why. "
@@ -114,9 +114,9 @@ namespace TallaTro
                 + "Schreibt alles, was die Truhe tut, in die Log-Datei: was sie aufgesammelt hat, was liegen blieb und warum. "
                 + "Einschalten, wenn etwas nicht dort landet, wo es soll, und du das Log schicken willst; sonst aus lassen, es schreibt viel. "
                 + "Probleme werden so oder so geschrieben. Der Knopf unten im Allfather's-Fenster zeigt, wo die Datei liegt.");
-            if (LEGACY_Verbose.HasValue)
+            if (oldVerbose.HasValue)
             {
-                DetailedLog.Value = LEGACY_Verbose.Value;
+                DetailedLog.Value = oldVerbose.Value;
             }
 
             Language.SettingChanged += (sender, args) => Texts.Setting = Language.Value;

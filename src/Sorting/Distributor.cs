@@ -111,7 +111,7 @@ namespace TallaTro.Sorting
                 while (budget > 0 && item.m_stack > 0)
                 {
                     DescribeNeighbours(hub);
-                    List<Move> plan = StorePlanner.Plan(Facts_Of(item), Facts);
+                    List<Move> plan = StorePlanner.Plan(FactsOf(item), Facts);
                     if (plan.Count == 0)
                     {
                         stuck += item.m_stack;
@@ -256,7 +256,7 @@ namespace TallaTro.Sorting
                 {
                     ItemDrop.ItemData it = all[s];
                     if (it == null || it.m_shared == null) continue;
-                    f.Stacks.Add(Facts_Of(it));
+                    f.Stacks.Add(FactsOf(it));
                     real.Add(it);
                 }
                 Facts.Add(f);
@@ -264,7 +264,7 @@ namespace TallaTro.Sorting
             }
         }
 
-        internal static StackFacts Facts_Of(ItemDrop.ItemData item)
+        internal static StackFacts FactsOf(ItemDrop.ItemData item)
         {
             return new StackFacts
             {

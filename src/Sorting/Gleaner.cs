@@ -42,7 +42,7 @@ namespace TallaTro.Sorting
                 if (held.m_shared.m_questItem) continue;
 
                 // Ask first, and touch nothing: a drop that has no home is only counted.
-                List<Move> plan = StorePlanner.Plan(Distributor.Facts_Of(held), homes);
+                List<Move> plan = StorePlanner.Plan(Distributor.FactsOf(held), homes);
                 if (plan.Count == 0)
                 {
                     // No chest keeps it, so ask whether the hub itself would take it.
@@ -59,8 +59,8 @@ namespace TallaTro.Sorting
                 {
                     // A drop that nobody owns may be claimed here and asked once more;
                     // anything else is left to the machine that owns it.
-                    ZDO dropAsked = drop.m_nview.GetZDO();
-                    bool claimable = dropAsked != null && dropAsked.GetOwner() == 0L;
+                    ZDO dropZdo = drop.m_nview.GetZDO();
+                    bool claimable = dropZdo != null && dropZdo.GetOwner() == 0L;
                     if (claimable) drop.m_nview.ClaimOwnership();
 
                     if (!claimable || !drop.CanPickup(false)) { tally.NotOurs++; Note(held); continue; }
@@ -72,7 +72,7 @@ namespace TallaTro.Sorting
                 held = drop.m_itemData;
                 if (held == null || held.m_stack <= 0) { tally.Vanished++; continue; }
 
-                plan = StorePlanner.Plan(Distributor.Facts_Of(held), homes);
+                plan = StorePlanner.Plan(Distributor.FactsOf(held), homes);
 
                 int wanted = held.m_stack;
                 string target;
@@ -122,7 +122,7 @@ namespace TallaTro.Sorting
         /// or nothing keeps it at all.
         private static void Homeless(ref GroundTally tally, ItemDrop.ItemData item, IList<ChestFacts> homes)
         {
-            if (StorePlanner.AnyKeeps(homes, Distributor.Facts_Of(item).Name))
+            if (StorePlanner.AnyKeeps(homes, Distributor.FactsOf(item).Name))
                 tally.ChestsFull++;
             else
                 tally.Homeless++;
