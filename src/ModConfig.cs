@@ -135,7 +135,7 @@ namespace TallaTro
             string text = (old.Value ?? "").Trim();
             cfg.Remove(definition);
 
-            return bool.TryParse(text, out bool parsed) ? (bool?)parsed : null;
+            return bool.TryParse(text, out bool parsed) ? parsed : null;
         }
     }
 }

@@ -74,7 +74,7 @@ namespace TallaTro
         {
             Dictionary<string, string[]> table;
             return Tables.TryGetValue(code ?? "", out table)
-                ? (ICollection<string>)table.Keys
+                ? table.Keys
                 : new string[0];
         }
 

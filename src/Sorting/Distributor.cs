@@ -46,8 +46,7 @@ namespace TallaTro.Sorting
             if (inv == null) return r;
 
             InUse.Forget(hub);
-            int maxMoves = MovesPerPress;
-            return Run(hub, inv, maxMoves, ModConfig.GroundPickup.Value,
+            return Run(hub, inv, MovesPerPress, ModConfig.GroundPickup.Value,
                        handOut: !Paused.Is(hub));
         }
 
