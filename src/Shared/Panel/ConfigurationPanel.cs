@@ -1,16 +1,9 @@
 using System;
 using System.Reflection;
 using System.Collections.Generic;
-using System.Collections;
-using HarmonyLib;
-using BepInEx;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using UnityEngine;
-using UnityEngine.UI;
 using BepInEx.Bootstrap;
-using TMPro;
-using System.Linq;
 using System.Globalization;
 namespace Pelderia.Shared.Panel
 {
