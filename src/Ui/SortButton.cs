@@ -80,7 +80,7 @@ namespace TallaTro.Ui
             rt.anchorMin = new Vector2(anchorX, 0f);
             rt.anchorMax = new Vector2(anchorX, 0f);
             rt.pivot = new Vector2(anchorX, 1f);   // anchored at its TOP edge
-            rt.anchoredPosition = new Vector2(offsetX, -6f);
+            rt.anchoredPosition = new Vector2(offsetX, -Gap);
             rt.sizeDelta = new Vector2(Width, rt.sizeDelta.y);
             return go;
         }

@@ -378,7 +378,7 @@ namespace Pelderia.Shared.Panel
         private void Header()
         {
             GUILayout.BeginHorizontal();
-            GUILayout.Label("Allfather's", _look.Title);
+            GUILayout.Label(PanelTexts.Title, _look.Title);
             GUILayout.FlexibleSpace();
 
             GUILayout.BeginVertical();
